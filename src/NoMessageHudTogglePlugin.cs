@@ -246,8 +246,10 @@ namespace NoMessageHudToggle
             try
             {
                 // Polling is throttled to once every ConfigCheckInterval seconds of unscaled time,
-                // so it keeps working when the game is paused or time-scaled.
-                if (Time.unscaledTime < _nextConfigCheckTime)
+                // so it keeps working when the game is paused or time-scaled. A pending reload that
+                // is due is not held back until the next check.
+                if (Time.unscaledTime < _nextConfigCheckTime &&
+                    !(_configReloadPending && Time.unscaledTime >= _configReloadTime))
                 {
                     return;
                 }
