@@ -139,10 +139,15 @@ namespace BepInEx.Configuration
 
         internal override void Deserialize(string text)
         {
+            Value = Parse(text);
+        }
+
+        internal static T Parse(string text)
+        {
             object value = typeof(T) == typeof(KeyboardShortcut)
                 ? new KeyboardShortcut(Enum.Parse<KeyCode>(text, ignoreCase: true))
                 : Convert.ChangeType(text, typeof(T), System.Globalization.CultureInfo.InvariantCulture);
-            Value = (T)value;
+            return (T)value;
         }
     }
 
@@ -166,12 +171,11 @@ namespace BepInEx.Configuration
         /// <summary>Takes the value already in the file, else the default, and writes the file.</summary>
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
         {
-            ConfigEntry<T> entry = new ConfigEntry<T>(this, section, key, defaultValue, description);
+            T value = _fileValues.TryGetValue((section, key), out string text)
+                ? ConfigEntry<T>.Parse(text)
+                : defaultValue;
+            ConfigEntry<T> entry = new ConfigEntry<T>(this, section, key, value, description);
             _entries.Add(entry);
-            if (_fileValues.TryGetValue((section, key), out string text))
-            {
-                entry.Deserialize(text);
-            }
             Save();
             return entry;
         }
