@@ -7,17 +7,10 @@ namespace UnityEngine
 {
     public class Object
     {
-        /// <summary>Calls OnDestroy on the object, or on each component of a GameObject, as Unity does.</summary>
+        /// <summary>Calls OnDestroy on each component of a GameObject, as Unity does.</summary>
         public static void Destroy(Object obj)
         {
-            if (obj is GameObject gameObject)
-            {
-                gameObject.SendMessage("OnDestroy");
-            }
-            else if (obj is Component component)
-            {
-                GameObject.Call(component, "OnDestroy");
-            }
+            (obj as GameObject)?.SendMessage("OnDestroy");
         }
     }
 
@@ -70,7 +63,7 @@ namespace UnityEngine
             }
         }
 
-        internal static void Call(Component component, string methodName)
+        private static void Call(Component component, string methodName)
         {
             MethodInfo method = component.GetType().GetMethod(
                 methodName,

@@ -39,8 +39,14 @@ public abstract class GameTest : IDisposable
         Host.Load();
     }
 
-    protected static IEnumerable<string> Owners(MethodInfo method) =>
-        (IEnumerable<string>)Harmony.GetPatchInfo(method)?.Owners ?? Array.Empty<string>();
+    /// <summary>None of the three patched methods holds a patch of the plugin's id.</summary>
+    protected static void AssertNoPatchOfThePlugin()
+    {
+        Assert.All(
+            new[] { ShowMessage, QueueUnlockMsg, ChatUpdate },
+            method => Assert.DoesNotContain(
+                Id, (IEnumerable<string>)Harmony.GetPatchInfo(method)?.Owners ?? Array.Empty<string>()));
+    }
 
     public void Dispose()
     {

@@ -63,7 +63,7 @@ public class HotkeyReloadUnloadTests : GameTest
         Host.Unload();
         Host.Handle("message Center $msg_resting");
 
-        Assert.All(new[] { ShowMessage, QueueUnlockMsg, ChatUpdate }, method => Assert.DoesNotContain(Id, Owners(method)));
+        AssertNoPatchOfThePlugin();
         Assert.Equal(new[] { "HUD Center: $msg_resting" }, Hud.Shown);
     }
 }

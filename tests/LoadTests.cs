@@ -31,6 +31,6 @@ public class LoadTests : GameTest
     {
         Load("[General]", "Enabled = false");
 
-        Assert.All(new[] { ShowMessage, QueueUnlockMsg, ChatUpdate }, method => Assert.DoesNotContain(Id, Owners(method)));
+        AssertNoPatchOfThePlugin();
     }
 }
